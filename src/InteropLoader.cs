@@ -37,6 +37,7 @@ namespace PromtInteropLoader
             if (key != null)
             {
                 InteropLoader.InteropDirectories.Add((string)key.GetValue(InteropLoader.REG_FIELD_INTEROPS));
+                key.Close();
             }
         }
         #endregion
