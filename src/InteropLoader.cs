@@ -61,7 +61,6 @@ namespace PromtInteropLoader
             
             foreach (var directory in InteropLoader.InteropDirectories)
             {
-                path = "";
                 // No separator is inserted, so each directory must end with a backslash to form a
                 // valid file path.
                 path = directory + simpleName + ".dll";
