@@ -70,7 +70,7 @@ namespace PromtInteropLoader
                     assembly = Assembly.LoadFrom(path);
                     break;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // A failed load moves on to the next directory.
                     assembly = null;
